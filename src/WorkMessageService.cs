@@ -55,6 +55,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
             // From here on accessToken is never empty, because CheckTokenAsync only succeeds with
             // a non-empty Code or with whatever the token service returned.
             accessToken = result.Code;
+            result = new ResultBaseModel();
 
             var url = $"https://qyapi.weixin.qq.com/cgi-bin/appchat/create?access_token={accessToken}";
             string parameter = StringHelper.Serialize(messageAppchat);
@@ -101,6 +102,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 return result;
             }
             accessToken = result.Code;
+            result = new ResultBaseModel();
 
 
 
@@ -171,6 +173,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 return result;
             }
             accessToken = result.Code;
+            result = new ResultBaseModel();
 
             var url = $"https://qyapi.weixin.qq.com/cgi-bin/appchat/send?access_token={accessToken}";
             var client = await WebBaseTHelper.HttpClientPostAsync<WorkJsonResult>(url, messageJson, null, "application/json");
