@@ -4,9 +4,8 @@ using NormeLor.Plugin.Models.WeiXin;
 using NormeLor.Service.Plugin.Caches;
 using NormeLor.Service.Plugin.WeiXin.Work.Implementation;
 using NormeLor.Service.Plugin.WeiXin.Work.Model;
+using Senparc.Weixin.Work.Helpers;
 using StackExchange.Redis;
-using System.Security.Cryptography;
-using System.Text;
 using Xunit;
 
 // Some tests change the working directory to read their own settings.
@@ -185,8 +184,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Tests
 
         private static string Signature(string ticket, WxInfoJsSdk jsSdk)
         {
-            string text = $"jsapi_ticket={ticket}&noncestr={jsSdk.NonceStr}&timestamp={jsSdk.Timestamp}&url={Url}";
-            return Convert.ToHexStringLower(SHA1.HashData(Encoding.UTF8.GetBytes(text)));
+            return JSSDKHelper.GetSignature(ticket, jsSdk.NonceStr, long.Parse(jsSdk.Timestamp), Url);
         }
 
         /// <summary>
