@@ -189,6 +189,13 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 try
                 {
                     AccessTokenResult accessTokenResult = WebNewHelper.HttpClientPost<AccessTokenResult>(url, null, null, "application/json");
+                    // The platform refuses with a non-zero errcode (a wrong corpid or secret, say):
+                    // Success stays false and Msg holds its errmsg.
+                    if (accessTokenResult.errcode != 0)
+                    {
+                        resultBaseModel.Msg = accessTokenResult.errmsg;
+                        return resultBaseModel;
+                    }
                     resultBaseModel.Code = accessTokenResult.access_token;
                     // Id holds the lifetime in seconds, which callers use for the cache expiry,
                     // and Msg holds the local expiry time as text.
@@ -238,6 +245,11 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 }
                 // These lines run outside the try block, so a null response would throw here
                 // instead of being logged.
+                if (jsApiTicketResult.errcode != 0)
+                {
+                    resultBaseModel.Msg = jsApiTicketResult.errmsg;
+                    return resultBaseModel;
+                }
                 resultBaseModel.Code = jsApiTicketResult.ticket;
                 resultBaseModel.Id = jsApiTicketResult.expires_in;
                 resultBaseModel.Msg = DateTime.Now.AddSeconds(jsApiTicketResult.expires_in).ToString("yyyy-MM-dd HH:mm:ss");
@@ -270,15 +282,15 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 try
                 {
                     var wxWorkResultJobId = WebBaseTHelper.HttpClientPost<JsApiTicketResult>(url, null, null, "application/json");
-                    if (wxWorkResultJobId != null && wxWorkResultJobId.Success && wxWorkResultJobId.Value != null)
+                    if (wxWorkResultJobId != null && wxWorkResultJobId.Success && wxWorkResultJobId.Value != null && wxWorkResultJobId.Value.errcode == 0)
                     {
                         jsApiTicketResult = wxWorkResultJobId.Value;
                     }
                     else
                     {
-                        // Msg carries the helper's error text, so a failed fetch still says why
-                        // even though Success stays false.
-                        resultBaseModel.Msg = wxWorkResultJobId?.Msg;
+                        // Msg carries the platform's or the helper's error text, so a failed fetch
+                        // still says why even though Success stays false.
+                        resultBaseModel.Msg = wxWorkResultJobId?.Value?.errmsg ?? wxWorkResultJobId?.Msg;
                     }
                 }
                 catch (Exception ex)
@@ -288,7 +300,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 }
 
                 // jsApiTicketResult stays null on any failure path, so Success is set only when a
-                // response body arrived.
+                // response body with errcode 0 arrived.
                 if (jsApiTicketResult != null)
                 {
                     resultBaseModel.Code = jsApiTicketResult.ticket;

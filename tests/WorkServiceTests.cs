@@ -39,6 +39,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Tests
             Assert.True(first.Success && second.Success);
             Assert.Equal(7200, first.Id);
             Assert.NotEqual(first.Code, second.Code);
+            ResultBaseModel refused = workTokenService.ShowAccessToken(config.corpid, "wrong-secret");
+            Assert.False(refused.Success);
+            Assert.Equal("invalid credential", refused.Msg);
         }
 
         [Fact]
@@ -63,6 +66,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Tests
             Assert.True(cached.Success && fresh.Success);
             Assert.Equal(cached.Code, again.Code);
             Assert.NotEqual(cached.Code, fresh.Code);
+            ResultBaseModel refused = await workTokenService.ShowJsapiTicketAsync("not-a-token");
+            Assert.False(refused.Success);
+            Assert.Equal("invalid access_token", refused.Msg);
         }
 
         [Fact]
@@ -72,6 +78,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Tests
             ResultBaseModel second = await workTokenService.ShowJsapiAgentTicketAsync("");
             Assert.True(first.Success && second.Success);
             Assert.NotEqual(first.Code, second.Code);
+            ResultBaseModel refused = await workTokenService.ShowJsapiAgentTicketAsync("not-a-token");
+            Assert.False(refused.Success);
+            Assert.Equal("invalid access_token", refused.Msg);
         }
 
         [Fact]
