@@ -63,26 +63,26 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
 
             // Success on the wrapper only means the HTTP call and parsing worked; the platform
             // reports its own failure through a non-zero errcode.
-            var client = await WebBaseTHelper.HttpClientPostAsync<CreateChatResult>(url, parameter, null, "application/json");
-            if (client.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<CreateChatResult>(url, parameter, null, "application/json");
+            if (response.Success)
             {
-                if (client.Value.errcode == 0)
+                if (response.Value.errcode == 0)
                 {
                     result.Success = true;
                     // The new chat id is returned in Code, so callers read it the same way they
                     // read a token.
-                    result.Code = client.Value.chatid;
+                    result.Code = response.Value.chatid;
                 }
                 else
                 {
                     // On an errcode failure Success stays false and only the platform message is
                     // passed back.
-                    result.Msg = client.Value.errmsg;
+                    result.Msg = response.Value.errmsg;
                 }
             }
             else
             {
-                result.Msg = client.Msg;
+                result.Msg = response.Msg;
             }
 
             return result;
@@ -114,21 +114,21 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
 
             // Update returns no payload beyond the status fields, so only errcode and errmsg are
             // inspected.
-            var client = await WebBaseTHelper.HttpClientPostAsync<WorkJsonResult>(url, parameter, null, "application/json");
-            if (client.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<WorkJsonResult>(url, parameter, null, "application/json");
+            if (response.Success)
             {
-                if (client.Value.errcode == 0)
+                if (response.Value.errcode == 0)
                 {
                     result.Success = true;                    
                 }
                 else
                 {
-                    result.Msg = client.Value.errmsg;
+                    result.Msg = response.Value.errmsg;
                 }
             }
             else
             {
-                result.Msg = client.Msg;
+                result.Msg = response.Msg;
             }
 
             return result;
@@ -176,27 +176,27 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
             result = new ResultBaseModel();
 
             var url = $"https://qyapi.weixin.qq.com/cgi-bin/appchat/send?access_token={accessToken}";
-            var client = await WebBaseTHelper.HttpClientPostAsync<WorkJsonResult>(url, messageJson, null, "application/json");
-            if (client.Success)
+            var response = await WebBaseTHelper.HttpClientPostAsync<WorkJsonResult>(url, messageJson, null, "application/json");
+            if (response.Success)
             {
                 // Value may be null even when the call succeeded, so a null body falls through to
                 // the transport message instead of throwing.
-                if (client.Value?.errcode == 0)
+                if (response.Value?.errcode == 0)
                 {
                     result.Success = true;
                 }
-                else if(client.Value != null)
+                else if(response.Value != null)
                 {
-                    result.Msg = client.Value.errmsg;
+                    result.Msg = response.Value.errmsg;
                 }
                 else
                 {
-                    result.Msg = client.Msg;
+                    result.Msg = response.Msg;
                 }
             }
             else
             {
-                result.Msg = client.Msg;
+                result.Msg = response.Msg;
             }
             return result;
         }

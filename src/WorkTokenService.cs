@@ -281,16 +281,16 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
                 string url = $"https://qyapi.weixin.qq.com/cgi-bin/ticket/get?access_token={accessToken}&type=agent_config";
                 try
                 {
-                    var wxWorkResultJobId = WebBaseTHelper.HttpClientPost<JsApiTicketResult>(url, null, null, "application/json");
-                    if (wxWorkResultJobId != null && wxWorkResultJobId.Success && wxWorkResultJobId.Value != null && wxWorkResultJobId.Value.errcode == 0)
+                    var response = WebBaseTHelper.HttpClientPost<JsApiTicketResult>(url, null, null, "application/json");
+                    if (response != null && response.Success && response.Value != null && response.Value.errcode == 0)
                     {
-                        jsApiTicketResult = wxWorkResultJobId.Value;
+                        jsApiTicketResult = response.Value;
                     }
                     else
                     {
                         // Msg carries the platform's or the helper's error text, so a failed fetch
                         // still says why even though Success stays false.
-                        resultBaseModel.Msg = wxWorkResultJobId?.Value?.errmsg ?? wxWorkResultJobId?.Msg;
+                        resultBaseModel.Msg = response?.Value?.errmsg ?? response?.Msg;
                     }
                 }
                 catch (Exception ex)
