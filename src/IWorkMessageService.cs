@@ -15,7 +15,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work
 
         Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, WxWorkMessageAppchatCardMessage appchatCardMessage);
 
-        Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, WxWorkMessageAppchatTextMessage appchatCardMessage);
+        Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, WxWorkMessageAppchatTextMessage appchatTextMessage);
 
         Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, string messageJson);
     }

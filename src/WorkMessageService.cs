@@ -150,12 +150,12 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
         /// <summary>
         /// 发送消息 文本消息
         /// </summary>
-        /// <param name="appchatCardMessage"></param>
+        /// <param name="appchatTextMessage"></param>
         /// <returns></returns>
-        public async Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, WxWorkMessageAppchatTextMessage appchatCardMessage)
+        public async Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, WxWorkMessageAppchatTextMessage appchatTextMessage)
         {
             // Same path as the card overload; only the body shape differs.
-            string messageJson = StringHelper.Serialize(new SendTextMessageData(appchatCardMessage.chatid,appchatCardMessage.content));
+            string messageJson = StringHelper.Serialize(new SendTextMessageData(appchatTextMessage.chatid,appchatTextMessage.content));
             return await AppchatSentMessageAsync(accessToken, messageJson);
         }
 
