@@ -43,11 +43,9 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
         /// <returns></returns>
         public async Task<ResultBaseModel> AppchatCreateAsync(string accessToken, WxWorkMessageAppchat messageAppchat)
         {
-            var result = new ResultBaseModel();
-
             // An empty token is replaced by the cached one; on success the token comes back in
             // Code, not in a separate field.
-            result = await CheckTokenAsync(accessToken);
+            var result = await CheckTokenAsync(accessToken);
             if (!result.Success)
             {
                 return result;
@@ -95,8 +93,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
         /// <returns></returns>
         public async Task<ResultBaseModel> AppchatUpdateAsync(string accessToken, WxWorkMessageAppchatUpdate messageAppchat)
         {
-            var result = new ResultBaseModel();
-            result = await CheckTokenAsync(accessToken);
+            var result = await CheckTokenAsync(accessToken);
             if (!result.Success)
             {
                 return result;
@@ -166,8 +163,7 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
         /// <returns></returns>
         public async Task<ResultBaseModel> AppchatSentMessageAsync(string accessToken, string messageJson)
         {
-            var result = new ResultBaseModel();
-            result = await CheckTokenAsync(accessToken);
+            var result = await CheckTokenAsync(accessToken);
             if (!result.Success)
             {
                 return result;

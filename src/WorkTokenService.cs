@@ -426,14 +426,14 @@ namespace NormeLor.Service.Plugin.WeiXin.Work.Implementation
         public WxWorkConfig ReadConfig()
         {
             // The path is relative, so it resolves against the process working directory.
-            string strJson = string.Format("config/WeiXinWork.json");
+            string configPath = "config/WeiXinWork.json";
             ConfigHelper configHelper = new ConfigHelper();
 
             WxWorkConfig wxWorkConfig = new WxWorkConfig();
             
             try
             {
-                wxWorkConfig = configHelper.Reader<WxWorkConfig>(strJson);
+                wxWorkConfig = configHelper.Reader<WxWorkConfig>(configPath);
             }
             catch (Exception ex)
             {                
